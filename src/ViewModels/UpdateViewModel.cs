@@ -161,6 +161,12 @@ public partial class UpdateViewModel : ViewModelBase
             // step.
             await RefreshAsync();
         }
+        // After a failed check the button reads Retry, which checks again.
+        else if (!_hasValidState)
+        {
+            await RefreshAsync();
+            return;
+        }
 
         // A failed check or a current install leaves nothing to download.
         if (!_hasValidState || _state == ClientUpdateState.UpToDate)

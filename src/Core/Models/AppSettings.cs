@@ -1,0 +1,8 @@
+namespace Cynerel.Launcher.Core.Models;
+
+public class AppSettings
+{
+    public string GameInstallPath { get; set; } = string.Empty;
+    public bool EnableHdTextures { get; set; }
+    public bool EnableHdModels { get; set; }
+}

@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace Cynerel.Launcher.Views;
+
+public partial class AddonsView : UserControl
+{
+    public AddonsView() => InitializeComponent();
+}
