@@ -90,13 +90,20 @@ public partial class AddonsViewModel : ViewModelBase
             return;
         }
 
-        var folder = Path.Combine(_settings.GameInstallPath, "Interface", "AddOns");
-        // This does nothing if the folder exists. It makes sure the shell opens a real folder on a
-        // fresh install.
-        Directory.CreateDirectory(folder);
-        // Opening a folder through the shell needs UseShellExecute, because .NET defaults it to
-        // false.
-        Process.Start(new ProcessStartInfo(folder) { UseShellExecute = true });
+        try
+        {
+            var folder = Path.Combine(_settings.GameInstallPath, "Interface", "AddOns");
+            // This does nothing if the folder exists. It makes sure the shell opens a real folder on a
+            // fresh install.
+            Directory.CreateDirectory(folder);
+            // Opening a folder through the shell needs UseShellExecute, because .NET defaults it to
+            // false.
+            Process.Start(new ProcessStartInfo(folder) { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            StatusText = $"Couldn't open the AddOns folder: {ex.Message}";
+        }
     }
 
     private void RefreshInstalledState()

@@ -62,6 +62,22 @@ public class AddonsTests
     }
 
     [Fact]
+    public void OpenAddOnsFolderOnAnUnwritableInstallReportsItInsteadOfThrowing()
+    {
+        var settings = new SettingsViewModel(new SettingsService(Path.Combine(MemoryHandler.TempDir(), "settings.json")));
+        // A path below a plain file can't be created, as on a removed or write-protected drive.
+        var file = Path.Combine(MemoryHandler.TempDir(), "not-a-folder");
+        File.WriteAllText(file, "");
+        settings.GameInstallPath = Path.Combine(file, "game");
+        var http = new HttpClient(new MemoryHandler());
+        var vm = new AddonsViewModel(new AddonManifestService(http), new InstalledAddonsStore(), new AddonInstaller(http, new InstalledAddonsStore()), settings);
+        SpinWait.SpinUntil(() => !vm.IsBusy, 5000);
+
+        vm.OpenAddOnsFolderCommand.Execute(null);
+        Assert.StartsWith("Couldn't open the AddOns folder:", vm.StatusText);
+    }
+
+    [Fact]
     public async Task ReinstallDropsTheOlderCopysFoldersAndKeepsOneRecord()
     {
         var handler = new MemoryHandler();
