@@ -38,20 +38,22 @@ public class AddonInstaller(HttpClient http, IInstalledAddonsStore store) : IAdd
             .ToList();
 
         // An older copy is removed first, so files dropped from the new version don't linger.
-        RemoveRecord(gamePath, addon.Name, folders.ToArray());
+        var installed = RemoveRecord(gamePath, addon.Name, folders.ToArray());
         var root = AddOnsFolder(gamePath);
         Directory.CreateDirectory(root);
         zip.ExtractToDirectory(root, overwriteFiles: true);
 
-        var installed = store.Load(gamePath);
         installed.Addons.Add(new InstalledAddonRecord { Name = addon.Name, Sha256 = addon.Sha256, Folders = folders });
         store.Save(gamePath, installed);
     }
 
     public void Uninstall(string gamePath, string name) => RemoveRecord(gamePath, name);
 
-    /// <summary>Deletes the add-on's recorded folders and any extra ones given, then drops its record.</summary>
-    private void RemoveRecord(string gamePath, string name, params string[] extraFolders)
+    /// <summary>
+    /// Deletes the add-on's recorded folders and any extra ones given, then drops its record and
+    /// gives the records as saved.
+    /// </summary>
+    private InstalledAddons RemoveRecord(string gamePath, string name, params string[] extraFolders)
     {
         var installed = store.Load(gamePath);
         var records = installed.Addons.Where(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)).ToList();
@@ -62,5 +64,6 @@ public class AddonInstaller(HttpClient http, IInstalledAddonsStore store) : IAdd
         }
         installed.Addons.RemoveAll(records.Contains);
         store.Save(gamePath, installed);
+        return installed;
     }
 }
