@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Cynerel.Launcher.Core.Models;
@@ -52,7 +53,7 @@ public partial class AddonItemViewModel : ViewModelBase
     }
 
     [RelayCommand]
-    private async System.Threading.Tasks.Task InstallAsync()
+    private async Task InstallAsync()
     {
         if (string.IsNullOrWhiteSpace(_settings.GameInstallPath))
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
@@ -16,7 +17,7 @@ public partial class AddonsViewModel : ViewModelBase
     private readonly IInstalledAddonsStore _installedAddonsStore;
     private readonly IAddonInstaller _installer;
     private readonly SettingsViewModel _settings;
-    private readonly System.Collections.Generic.List<AddonItemViewModel> _allAddons = new();
+    private readonly List<AddonItemViewModel> _allAddons = new();
 
     [ObservableProperty] private bool _isBusy;
     [ObservableProperty] private string _statusText = "Loading addons...";

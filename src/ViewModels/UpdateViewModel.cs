@@ -118,7 +118,7 @@ public partial class UpdateViewModel : ViewModelBase
             PrimaryActionIcon = ui.Icon;
             StatusText = ui.Message;
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             // Clearing the flag stops the primary action from launching or applying results from
             // an earlier check.
@@ -198,7 +198,7 @@ public partial class UpdateViewModel : ViewModelBase
             await _orchestrator.ApplyAsync(_settings.GameInstallPath, _manifest, _pendingFiles, _settings.EnabledOptionalGroups, progress);
             StatusText = "Download complete.";
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             StatusText = "Update failed: " + ex.Message;
         }
@@ -247,7 +247,7 @@ public partial class UpdateViewModel : ViewModelBase
                 UseShellExecute = true
             });
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             StatusText = "Couldn't launch the game: " + ex.Message;
         }
